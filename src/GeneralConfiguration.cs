@@ -134,9 +134,7 @@ namespace BrariVan.Core.SystemNotification
 
             if (removeAttachmentsAfterSuccessfulSendSet)
             {
-                // This writes to ComponentRootSection, the section read at construction, not to
-                // latestComponentRootSection passed in by the base class.
-                ConfigurationSection section = ComponentRootSection.GetSubsection(MessageAttachmentRulesSectionName);
+                ConfigurationSection section = latestComponentRootSection.GetSubsection(MessageAttachmentRulesSectionName);
                 // Stored in lower case ("true"/"false") to match the form the file uses; TryParse
                 // reads either case back.
                 section.SetParameterValue(RemoveAttachmentsAfterSuccessfulSendParameterName, _removeAttachmentsAfterSuccessfulSend.ToString().ToLower());
@@ -144,7 +142,7 @@ namespace BrariVan.Core.SystemNotification
 
             if (removeAttachmentsAfterFailedSendSet)
             {
-                ConfigurationSection section = ComponentRootSection.GetSubsection(MessageAttachmentRulesSectionName);
+                ConfigurationSection section = latestComponentRootSection.GetSubsection(MessageAttachmentRulesSectionName);
                 section.SetParameterValue(RemoveAttachmentsAfterFailedSendParameterName, _removeAttachmentsAfterFailedSend.ToString().ToLower());
             }
         }

@@ -30,7 +30,7 @@ namespace BrariVan.Core.SystemNotification
 		/// Gets or sets the reference to the
 		/// System Notification Secure Delegator.
 		/// </summary>
-		public ISystemNotificationSecureDelegator SecureDelegator { get; set; }
+		public ISystemNotificationSecureDelegator SecureDelegator { get; set; } = new SystemNotificationLocal();
 
 		/// <summary>
 		/// Host System Notification service is running on.
