@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="BrariVan.Core.SystemNotification.SystemNotificationWebService, BrariVan.Core.SystemNotification" %>
