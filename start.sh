@@ -40,6 +40,7 @@ http {
 NGINX
 
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
+trap 'exit 130' INT TERM
 /usr/bin/python3 -m aiosmtpd -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN/mail" &
 fastcgi-mono-server4 "/applications=/:$SITE" "/socket=tcp:127.0.0.1:$FASTCGI_PORT" >"$RUN/fastcgi.log" 2>&1 &
 nginx -c "$RUN/nginx/nginx.conf" -p "$RUN/nginx" &
