@@ -101,14 +101,14 @@ namespace BrariVan.Core.SystemNotification
         private void LoadGeneralSettings()
         {
             ConfigurationSection section = ComponentRootSection.GetSubsection(MessageAttachmentRulesSectionName);
-            // Both flags start as true, but bool.TryParse sets its out argument to false whenever
-            // parsing fails, so a missing or unreadable parameter ends up false, not true.
+            // Both flags start as true; a missing or unreadable parameter leaves its flag true.
             _removeAttachmentsAfterSuccessfulSend = true;
             _removeAttachmentsAfterFailedSend = true;
             // Parsing accepts "true" or "false" in any case; any other text, or a null value,
-            // leaves the flag false.
-            bool.TryParse(section.GetStringParameterValue(RemoveAttachmentsAfterSuccessfulSendParameterName), out _removeAttachmentsAfterSuccessfulSend);
-            bool.TryParse(section.GetStringParameterValue(RemoveAttachmentsAfterFailedSendParameterName), out _removeAttachmentsAfterFailedSend);
+            // keeps the default.
+            bool value;
+            if (bool.TryParse(section.GetStringParameterValue(RemoveAttachmentsAfterSuccessfulSendParameterName), out value)) _removeAttachmentsAfterSuccessfulSend = value;
+            if (bool.TryParse(section.GetStringParameterValue(RemoveAttachmentsAfterFailedSendParameterName), out value)) _removeAttachmentsAfterFailedSend = value;
         }
         #endregion
 

@@ -175,8 +175,7 @@ namespace BrariVan.Core.SystemNotification {
 
             string text2 = FindAdjacentUrlText(M, text, uncPath);
 
-            // The link text is always the path itself, even when a caption line was found.
-            string replacement = String.Format("<a href=\"file:///{0}\">{1}</a>", uncPath, uncPath);
+            string replacement = String.Format("<a href=\"file:///{0}\">{1}</a>", uncPath, text2);
             return new KeyValuePair<string, string>(replacement, text2 != uncPath ? string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + replacement)) : "");
         }
 
@@ -186,8 +185,8 @@ namespace BrariVan.Core.SystemNotification {
             string pattern2 = string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + M.Value));
             Match urlTextMatch = Regex.Match(text, pattern2, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace);
 
-            if(!urlTextMatch.Success) {
-                // With no preceding line the address itself is the link text.
+            if(!urlTextMatch.Success || string.IsNullOrWhiteSpace(urlTextMatch.Value)) {
+                // With no preceding line, or a blank one, the address itself is the link text.
                 return defaultText;
             }
 

@@ -121,10 +121,8 @@ namespace BrariVan.Core.SystemNotification
 			{
 				using (session = session.Connect())
 				{
-					UpdateMessage(message, status, e);
-
-	                // New messages are inserted; existing ones are attached so that the status
-	                // changes are saved as an update.
+	                // New messages are inserted; existing ones are attached before UpdateMessage so
+	                // that the status changes are tracked and saved as an update.
 	                if (message.IsTransient)
 	                {
 	                    // An insert is to be performed
@@ -135,6 +133,7 @@ namespace BrariVan.Core.SystemNotification
 	                    // An update is to be performed
 	                    session.Attach(message); 
 	                }   // if else
+	                UpdateMessage(message, status, e);
 
 	                session.SaveChanges();
 					return message.Id;

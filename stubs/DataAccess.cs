@@ -1,9 +1,11 @@
 // Stand-in for the maker's BrariVan.Core.DataAccess library: every session works on one
-// in-process store of the objects saved by id; a read gives a copy of the stored object.
+// in-process store of the objects saved by id; a read gives a copy of the stored object, and a
+// stored object that is attached is saved only with the changes made after Attach.
 namespace BrariVan.Core.DataAccess {
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
+	using System.Linq;
 	using System.Reflection;
 	using System.Runtime.Serialization.Formatters.Binary;
 
@@ -13,7 +15,7 @@ namespace BrariVan.Core.DataAccess {
 		private static readonly Dictionary<Type, Dictionary<int, byte[]>> Store = new Dictionary<Type, Dictionary<int, byte[]>>();
 		private static int _lastId;
 
-		private List<object> _changes = new List<object>();
+		private Dictionary<object, byte[]> _changes = new Dictionary<object, byte[]>();
 
 		public SecurityCredentials Credentials { get; set; }
 
@@ -29,12 +31,18 @@ namespace BrariVan.Core.DataAccess {
 
 		/// <summary>
 		/// Tracks an object, new or stored, so that the next SaveChanges or CommitTransaction
-		/// writes it as it is then.
+		/// writes it as it is then; a stored one only if it has changed since Attach.
 		/// </summary>
 		public void Attach(object entity) {
-			if(!_changes.Contains(entity)) {
-				_changes.Add(entity);
+			if(!_changes.ContainsKey(entity)) {
+				_changes.Add(entity, Serialize(entity));
 			}
+		}
+
+		private static byte[] Serialize(object entity) {
+			MemoryStream data = new MemoryStream();
+			new BinaryFormatter().Serialize(data, entity);
+			return data.ToArray();
 		}
 
 		/// <summary>
@@ -57,9 +65,13 @@ namespace BrariVan.Core.DataAccess {
 		/// </summary>
 		public void SaveChanges() {
 			lock(Store) {
-				foreach(object entity in _changes) {
+				foreach(KeyValuePair<object, byte[]> change in _changes) {
+					object entity = change.Key;
 					PropertyInfo idProperty = entity.GetType().GetProperty("Id");
 					int id = (int)idProperty.GetValue(entity, null);
+					if(id != 0 && Serialize(entity).SequenceEqual(change.Value)) {
+						continue;
+					}
 					if(id == 0) {
 						id = ++_lastId;
 						idProperty.SetValue(entity, id, null);
@@ -67,9 +79,7 @@ namespace BrariVan.Core.DataAccess {
 					if(!Store.ContainsKey(entity.GetType())) {
 						Store[entity.GetType()] = new Dictionary<int, byte[]>();
 					}
-					MemoryStream data = new MemoryStream();
-					new BinaryFormatter().Serialize(data, entity);
-					Store[entity.GetType()][id] = data.ToArray();
+					Store[entity.GetType()][id] = Serialize(entity);
 				}
 				_changes.Clear();
 			}

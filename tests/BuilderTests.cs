@@ -91,6 +91,10 @@ public class BuilderTests {
 		Assert.Contains("Visit <a href=\"http://www.example.com\">http://www.example.com</a> today<br>", body);
 		Assert.Contains("Write to <a href=\"mailto:help@example.com\">mailto:help@example.com</a> or", body);
 		Assert.Contains("open <a href=\"file:///\\\\server\\share\\terms.txt\">\\\\server\\share\\terms.txt</a> now", body);
+
+		string captioned = HtmlDecorator.WrapInHtml("Dear Jane," + Environment.NewLine + Environment.NewLine + "www.example.com" + Environment.NewLine + "Our terms" + Environment.NewLine + "\\\\server\\terms.txt");
+		Assert.Contains("<br><a href=\"http://www.example.com\">http://www.example.com</a><br>", captioned);
+		Assert.Contains("<a href=\"file:///\\\\server\\terms.txt\">Our terms</a>", captioned);
 	}
 
 	[Fact]

@@ -58,6 +58,11 @@ public class ConfigurationTests : IDisposable {
 		using(Notification service = SystemNotificationFactory.GetInstance(null)) {
 			Assert.Empty(service.GetNotificationMessage(messageId).Attachments);
 		}
+
+		ConfigurationSection configuration = Notification.Configuration;
+		configuration.GetSubsection("messageAttachmentRules").SetParameterValue("removeAttachmentsAfterSuccessfulSend", "yes");
+		Notification.SaveConfiguration(configuration);
+		Assert.True(new GeneralConfiguration().RemoveAttachmentsAfterSuccessfulSend);
 	}
 
 	[Fact]

@@ -64,6 +64,10 @@ public class ServiceTests : IDisposable {
 		Assert.Equal(MessageSendStatus.Sent, stored.Status.MessageSendStatus);
 		Assert.Equal("Email", stored.Status.EngineName);
 		Assert.Single(stored.Attachments);
+
+		Message scheduled = GetMessage(Email.Schedule(NewMessage("Stored " + Guid.NewGuid()), DateTime.Now.AddHours(2)));
+		Email.Send(scheduled);
+		Assert.Equal(MessageSendStatus.Sent, GetMessage(scheduled.Id).Status.MessageSendStatus);
 	}
 
 	[Fact]
