@@ -69,17 +69,19 @@ namespace BrariVan.Core.DataAccess {
 					object entity = change.Key;
 					PropertyInfo idProperty = entity.GetType().GetProperty("Id");
 					int id = (int)idProperty.GetValue(entity, null);
-					if(id != 0 && Serialize(entity).SequenceEqual(change.Value)) {
-						continue;
-					}
 					if(id == 0) {
 						id = ++_lastId;
 						idProperty.SetValue(entity, id, null);
 					}
+					// A new object differs from its snapshot at least by its id.
+					byte[] data = Serialize(entity);
+					if(data.SequenceEqual(change.Value)) {
+						continue;
+					}
 					if(!Store.ContainsKey(entity.GetType())) {
 						Store[entity.GetType()] = new Dictionary<int, byte[]>();
 					}
-					Store[entity.GetType()][id] = Serialize(entity);
+					Store[entity.GetType()][id] = data;
 				}
 				_changes.Clear();
 			}
