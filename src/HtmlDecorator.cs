@@ -147,12 +147,12 @@ namespace BrariVan.Core.SystemNotification {
 
             // When the line before the address holds text, that text becomes the link text and its
             // own line is later removed.
-            string text2 = FindAdjacentUrlText(M, text, url);
+            string linkText = FindAdjacentUrlText(M, text, url);
 
-            string replacement = String.Format("<a href=\"{0}\">{1}</a>", url, text2);
+            string replacement = String.Format("<a href=\"{0}\">{1}</a>", url, linkText);
             // The second value is a pattern matching the consumed caption line just before the
             // anchor; it is empty when no caption was found.
-            return new KeyValuePair<string, string>(replacement, text2 != url ? string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + replacement)) : "");
+            return new KeyValuePair<string, string>(replacement, linkText != url ? string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + replacement)) : "");
         }
 
         /// <summary>A helper method for performing tests on file URL strings</summary>
@@ -173,17 +173,17 @@ namespace BrariVan.Core.SystemNotification {
             //
             uncPath = uncPath.Replace(" ", "%20");
 
-            string text2 = FindAdjacentUrlText(M, text, uncPath);
+            string linkText = FindAdjacentUrlText(M, text, uncPath);
 
-            string replacement = String.Format("<a href=\"file:///{0}\">{1}</a>", uncPath, text2);
-            return new KeyValuePair<string, string>(replacement, text2 != uncPath ? string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + replacement)) : "");
+            string replacement = String.Format("<a href=\"file:///{0}\">{1}</a>", uncPath, linkText);
+            return new KeyValuePair<string, string>(replacement, linkText != uncPath ? string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + replacement)) : "");
         }
 
         private static string FindAdjacentUrlText(Match M, string text, string defaultText) {
             // The pattern takes everything on the line just before the matched address, meaning
             // the whole previous line when the address starts a line.
-            string pattern2 = string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + M.Value));
-            Match urlTextMatch = Regex.Match(text, pattern2, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace);
+            string adjacentTextPattern = string.Format(AdjacentTextAsUrlTextPattern, Regex.Escape("\n" + M.Value));
+            Match urlTextMatch = Regex.Match(text, adjacentTextPattern, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace);
 
             if(!urlTextMatch.Success || string.IsNullOrWhiteSpace(urlTextMatch.Value)) {
                 // With no preceding line, or a blank one, the address itself is the link text.
