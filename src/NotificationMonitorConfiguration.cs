@@ -10,14 +10,14 @@ namespace BrariVan.Core.SystemNotification
 	public class NotificationMonitorConfiguration : ConfigurationDataHandler
 	{
 		//configuration section name
-		private const string MotificationMonitorSectionName = "NotificationMonitor";
+		private const string NotificationMonitorSectionName = "NotificationMonitor";
 		/// <summary>
 		/// Both the send timeout and the block size are attributes of the single monitoringCycle
 		/// parameter.
 		/// </summary>
 		private const string MonitorCycleParameterName = "monitoringCycle";
-		private const string MonitorSendTimeoutAttributName = "sendTimeoutMinutes";
-        private const string MonitorMessageBlockSizeAttributName = "messageBlockSize";
+		private const string MonitorSendTimeoutAttributeName = "sendTimeoutMinutes";
+        private const string MonitorMessageBlockSizeAttributeName = "messageBlockSize";
 
         /// <summary>
         /// Defaults used whenever the stored attribute is missing or not a whole number.
@@ -46,9 +46,8 @@ namespace BrariVan.Core.SystemNotification
                     // unchanged.
                     sendTimeoutMinutesString =
                        _notificationMonitorConfig.GetAttributeValue(MonitorCycleParameterName,
-                                                                    MonitorSendTimeoutAttributName);
-                    int sendTimeoutMinutesFromConfig = Int32.Parse(sendTimeoutMinutesString);
-                    sendTimeoutMinutes = sendTimeoutMinutesFromConfig;
+                                                                    MonitorSendTimeoutAttributeName);
+                    sendTimeoutMinutes = Int32.Parse(sendTimeoutMinutesString);
                 }
 				catch (Exception)
                 {
@@ -61,8 +60,8 @@ namespace BrariVan.Core.SystemNotification
 			{
 				// The value is written straight into the in-memory section and also flagged, so
 				// SaveChangesCore can copy it into the latest section on save.
-				_notificationMonitorConfig.SetParameterAttributeValue(MonitorCycleParameterName, MonitorSendTimeoutAttributName, value.ToString());
-				ConfigurationUpdateFlags[MonitorSendTimeoutAttributName] = true;
+				_notificationMonitorConfig.SetParameterAttributeValue(MonitorCycleParameterName, MonitorSendTimeoutAttributeName, value.ToString());
+				ConfigurationUpdateFlags[MonitorSendTimeoutAttributeName] = true;
 			}
 		}
 
@@ -79,9 +78,8 @@ namespace BrariVan.Core.SystemNotification
                 {
                     messageBlockSizeString =
                        _notificationMonitorConfig.GetAttributeValue(MonitorCycleParameterName,
-                                                                    MonitorMessageBlockSizeAttributName);
-                    int blockSizeFromConfig = Int32.Parse(messageBlockSizeString);
-                    messageBlockSize = blockSizeFromConfig;
+                                                                    MonitorMessageBlockSizeAttributeName);
+                    messageBlockSize = Int32.Parse(messageBlockSizeString);
                 }
                 catch (Exception)
                 {
@@ -92,8 +90,8 @@ namespace BrariVan.Core.SystemNotification
             }
             set
             {
-                _notificationMonitorConfig.SetParameterAttributeValue(MonitorCycleParameterName, MonitorMessageBlockSizeAttributName, value.ToString());
-                ConfigurationUpdateFlags[MonitorMessageBlockSizeAttributName] = true;
+                _notificationMonitorConfig.SetParameterAttributeValue(MonitorCycleParameterName, MonitorMessageBlockSizeAttributeName, value.ToString());
+                ConfigurationUpdateFlags[MonitorMessageBlockSizeAttributeName] = true;
             }
         }
 
@@ -104,7 +102,7 @@ namespace BrariVan.Core.SystemNotification
 		internal NotificationMonitorConfiguration() : base(typeof(SystemNotification).Namespace)
 		{
 			// The subsection is fetched once and used by every property read and write.
-			_notificationMonitorConfig = ComponentRootSection.GetSubsection(MotificationMonitorSectionName);
+			_notificationMonitorConfig = ComponentRootSection.GetSubsection(NotificationMonitorSectionName);
 		}
 		#endregion
 
@@ -130,16 +128,16 @@ namespace BrariVan.Core.SystemNotification
 		{
 			// Values are read back through the properties, so an invalid stored value would be
 			// saved as its default.
-			ConfigurationSection notificationMonitorSection = latestComponentRootSection.GetSubsection(NotificationMonitorConfiguration.MotificationMonitorSectionName);
+			ConfigurationSection notificationMonitorSection = latestComponentRootSection.GetSubsection(NotificationMonitorSectionName);
 
-			if (ConfigurationUpdateFlags[MonitorSendTimeoutAttributName])
+			if (ConfigurationUpdateFlags[MonitorSendTimeoutAttributeName])
 			{
-				notificationMonitorSection.SetParameterAttributeValue(MonitorCycleParameterName, MonitorSendTimeoutAttributName, SendTimeoutMinutes.ToString());
+				notificationMonitorSection.SetParameterAttributeValue(MonitorCycleParameterName, MonitorSendTimeoutAttributeName, SendTimeoutMinutes.ToString());
 			}
 
-            if (ConfigurationUpdateFlags[MonitorMessageBlockSizeAttributName])
+            if (ConfigurationUpdateFlags[MonitorMessageBlockSizeAttributeName])
             {
-                notificationMonitorSection.SetParameterAttributeValue(MonitorCycleParameterName, MonitorMessageBlockSizeAttributName, MessageBlockSize.ToString());
+                notificationMonitorSection.SetParameterAttributeValue(MonitorCycleParameterName, MonitorMessageBlockSizeAttributeName, MessageBlockSize.ToString());
             }
 		}
 		#endregion
