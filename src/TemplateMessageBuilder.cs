@@ -29,7 +29,7 @@ namespace BrariVan.Core.SystemNotification
         /// 160 characters is the default limit for a text message body. MaxTextMessageLength can
         /// override it.
         /// </summary>
-        private const int DefaultMaxTexMessageLength = 160;
+        private const int DefaultMaxTextMessageLength = 160;
 
         #region Instance Properties
 
@@ -99,7 +99,7 @@ namespace BrariVan.Core.SystemNotification
         /// <summary>
         /// A negative value turns truncation off. Zero produces an empty body.
         /// </summary>
-        private int _maxTextMessageLength = DefaultMaxTexMessageLength;
+        private int _maxTextMessageLength = DefaultMaxTextMessageLength;
         public int MaxTextMessageLength
         {
             get { return _maxTextMessageLength; }
@@ -277,14 +277,14 @@ namespace BrariVan.Core.SystemNotification
                 FileContent file = null;
 
                 //gets the file
-                using (FileStorage.FileStorage tempFileStorage = FileStorage.FileStorageFactory.GetInstance(_dbSession.Credentials))
+                using (FileStorage.FileStorage fileStorage = FileStorage.FileStorageFactory.GetInstance(_dbSession.Credentials))
                 {
                     // The attachment URI is turned into a storage path. That path and the
                     // repository name are the only lookup keys.
                     string path = FileStoragePath.GetFileStoragePath(attachment.URI);
                     try
                     {
-                        file = tempFileStorage.Get(_repositoryName, path);
+                        file = fileStorage.Get(_repositoryName, path);
                     }
                     catch (Exception e)
                     {
