@@ -49,9 +49,7 @@ namespace BrariVan.Core.SystemNotification
                 // throws, and that is turned into FailedToCreateNotificationProvider. The provider
                 // class needs a constructor that takes the provider configuration.
                 Type providerClass = Type.GetType(className);
-                object provider = Activator.CreateInstance(providerClass, providerConfiguration);
-				
-                _emailProvider = (EMailProvider)provider;
+                _emailProvider = (EMailProvider)Activator.CreateInstance(providerClass, providerConfiguration);
 			}
 			catch (Exception e)
 			{
