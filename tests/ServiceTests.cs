@@ -188,7 +188,7 @@ public class ServiceTests : IDisposable {
 	}
 
 	[Fact]
-	public void TheInterceptorInstanceTypeRunsTheJobsThroughItsDelegator() {
+	public void TheInterceptorInstanceTypeRunsTheCallsThroughItsDelegator() {
 		ConfigurationSection configuration = Notification.Configuration;
 		configuration.GetSubsection("DeploymentSpec").SetParameterValue("InstanceType", "Interceptor");
 		Notification.SaveConfiguration(configuration);
