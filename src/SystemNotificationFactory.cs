@@ -98,7 +98,7 @@ namespace BrariVan.Core.SystemNotification {
 							}
 
 							// DEBUG
-							Stopwatch lStopwatch = Log.TraceIn(SystemNotification.ServiceLoggingCategory);
+							Stopwatch stopwatch = Log.TraceIn(SystemNotification.ServiceLoggingCategory);
 							// DEBUG
 
 							string[] typeParts = _wrapperImplementationClass.Split(new char[] { ',' });
@@ -126,7 +126,7 @@ namespace BrariVan.Core.SystemNotification {
 							}
 
 							// DEBUG
-							Log.TraceOut(SystemNotification.ServiceLoggingCategory, lStopwatch);
+							Log.TraceOut(SystemNotification.ServiceLoggingCategory, stopwatch);
 							// DEBUG
 
 							_isInitialized = true;
