@@ -14,7 +14,7 @@ namespace BrariVan.Core.SystemNotification
         }
 
         /// <summary>
-        /// 160 applies only if no constructor set a value; the only constructor shown always
+        /// 160 applies only if no constructor set a value; the only constructor always
         /// overwrites it.
         /// </summary>
         private int _maxMessageLength = 160;
